@@ -13,7 +13,6 @@ using System.ServiceModel.Description;
 using Allabex.WCF.Common;
 using Allabex.WCF.Common.MultiThreading;
 using Allabex.WCF.Services;
-using Allabex.WCF.Services.Proxy;
 using Allabex.WCF.Services.Configuration;
 using Allabex.WCF.CacheService.Configuration;
 

@@ -7,8 +7,8 @@ using Allabex.Core.Caching;
 
 namespace Allabex.WCF.CacheService
 {
-    [ServiceContract(Namespace = CommonServiceConstants.TargetNamespace, CallbackContract = typeof(IActionCallBackService))]
-    public interface ICacheService : IServiceConnection
+    [ServiceContract(Namespace = CommonServiceConstants.TargetNamespace, SessionMode = SessionMode.Required, CallbackContract = typeof(IActionCallBackService))]
+    public partial interface ICacheService : IServiceConnection
     {
         #region Общие методы
 

@@ -11,19 +11,8 @@ namespace Allabex.WCF.CacheService
     /// <summary>
     /// Контракт для кэш-сервиса
     /// </summary>
-    [ServiceContract(Namespace = "http://allabex.ru", Name = "ICacheService", SessionMode = SessionMode.Required)]
-    public interface ICacheService : IServiceConnection
+    public partial interface ICacheService : IServiceConnection
     {
-        /// <summary>
-        /// Выполняет вызов метода сервиса
-        /// </summary>
-        /// <param name="methodName">Имя метода сервиса</param>
-        /// <param name="methodParams">Параметры, необходимые при вызове метода</param>
-        /// <returns>Результат выполнения метода</returns>
-        [OperationContract]
-        byte[] ExecuteMethod(string methodName, byte[] methodParams);
-
-
         /// <summary>
         /// Кэширует объект, возвращает его код и уникальный идентификатор
         /// </summary>

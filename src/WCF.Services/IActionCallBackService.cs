@@ -1,0 +1,9 @@
+namespace Allabex.WCF.Services
+{
+    /// <summary>
+    /// Контракт обратного вызова клиента
+    /// </summary>
+    public interface IActionCallBackService
+    {
+    }
+}
