@@ -79,7 +79,6 @@ namespace Allabex.WCF.Common.Configuration
         protected void Refresh(string sectionName)
         {
             m_RefreshedSectionName = sectionName;
-            ConfigurationManager.RefreshSection(sectionName);
             ExeConfigurationFileMap fileMap = new ExeConfigurationFileMap() { ExeConfigFilename = Configuration.FilePath };
             Configuration = ConfigurationManager.OpenMappedExeConfiguration(fileMap, ConfigurationUserLevel.None);
         }
