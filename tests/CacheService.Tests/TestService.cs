@@ -2,6 +2,7 @@ using System;
 using System.Configuration;
 using System.IO;
 using System.ServiceModel;
+using System.Threading.Tasks;
 using Allabex.WCF.CacheService;
 using Allabex.WCF.CacheService.Configuration;
 using Allabex.WCF.Common;
@@ -77,6 +78,14 @@ namespace Allabex.WCF.CacheService.Tests
         {
             Assert.NotNull(Server);
             ICacheService client = CreateChannel();
+            // Слушатель net.tcp в Mono изредка оставляет принятое соединение в очереди до следующего подключения,
+            // и клиент ждет ответа без тайм-аута: такой канал прерывается и открывается новый
+            if (!Task.Run(() => ((IClientChannel)client).Open()).Wait(TimeSpan.FromSeconds(5)))
+            {
+                ((IClientChannel)client).Abort();
+                return Connect();
+            }
+
             Assert.True(client.Connect(ClientInfo.Current));
             return client;
         }
