@@ -4,6 +4,7 @@ using System.Reflection;
 using System.ServiceModel.Description;
 using Allabex.WCF.CacheService;
 using Allabex.WCF.CacheService.Configuration;
+using Allabex.WCF.Common;
 using Allabex.WCF.Services;
 
 namespace CacheServiceHost
@@ -25,10 +26,9 @@ namespace CacheServiceHost
                 return;
             }
 
-            server.ClientConnected += (sender, e) => Print("Подключен клиент {0}\\{1}", e.ClientInfo.MachineName, e.ClientInfo.UserName);
-            server.ClientDisconnected += (sender, e) => Print("Отключен клиент {0}\\{1}", e.ClientInfo.MachineName, e.ClientInfo.UserName);
-            server.Action += (sender, e) => Print("{0}: {1} (клиент {2})", e.Action, string.Join(", ", e.Objects.Select(objInfo => objInfo.ObjectId)),
-                e.ClientInfo == null ? "-" : e.ClientInfo.MachineName + "\\" + e.ClientInfo.UserName);
+            server.ClientConnected += (sender, e) => Print("Подключен клиент {0}", ClientName(e.ClientInfo));
+            server.ClientDisconnected += (sender, e) => Print("Отключен клиент {0}", ClientName(e.ClientInfo));
+            server.Action += (sender, e) => Print("{0}: {1} (клиент {2})", e.Action, string.Join(", ", e.Objects.Select(objInfo => objInfo.ObjectId)), ClientName(e.ClientInfo));
             server.Error += (sender, e) => Print("Ошибка: {0}", e.Error);
 
             server.Start();
@@ -40,6 +40,11 @@ namespace CacheServiceHost
 
             server.Stop();
             server.Destroy();
+        }
+
+        static string ClientName(ClientInfo clientInfo)
+        {
+            return clientInfo == null ? "-" : clientInfo.MachineName + "\\" + clientInfo.UserName;
         }
 
         static void Print(string format, params object[] args)

@@ -8,7 +8,7 @@ namespace Allabex.WCF.Services
         /// <summary>
         /// Формат сообщения об ошибке в обработчике события ({0} - имя события)
         /// </summary>
-        protected const string errEventHandlerStringFormat = "Ошибка в обработчике события '{0}'.";
+        protected internal const string errEventHandlerStringFormat = "Ошибка в обработчике события '{0}'.";
 
         /// <summary>
         /// Признак запущенного сервиса

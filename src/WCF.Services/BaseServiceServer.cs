@@ -17,7 +17,7 @@ namespace Allabex.WCF.Services
         /// <summary>
         /// Формат сообщения об ошибке в обработчике события ({0} - имя события)
         /// </summary>
-        protected const string errEventHandlerStringFormat = "Ошибка в обработчике события '{0}'.";
+        protected const string errEventHandlerStringFormat = BaseService.errEventHandlerStringFormat;
 
         /// <summary>
         /// Признак освобожденных ресурсов
