@@ -146,11 +146,12 @@ namespace Allabex.WCF.CacheService
                 using (MemoryStream stream = new MemoryStream(methodParams))
                 {
                     BinaryFormatter formatter = new BinaryFormatter();
+                    formatter.Binder = new MethodParamsBinder();
                     param = (object[])formatter.Deserialize(stream);
                 }
 
                 // Получаем необходимый метод сервиса
-                MethodInfo serviceMethod = typeof(CacheService).GetMethods().SingleOrDefault(mi => mi.Name.Equals(methodName, StringComparison.CurrentCultureIgnoreCase));
+                MethodInfo serviceMethod = typeof(CacheService).GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.DeclaredOnly).SingleOrDefault(mi => mi.Name.Equals(methodName, StringComparison.CurrentCultureIgnoreCase));
                 if (serviceMethod == null)
                     throw new Exception(string.Format("Метод '{0}' для выполнения на сервере не найден.", methodName));
 
@@ -612,7 +613,10 @@ namespace Allabex.WCF.CacheService
                     {
                         BaseService.Initializing = false;
                         if (e.Error != null)
-                            throw e.Error;
+                        {
+                            OnError(null, new Exception(string.Format("Ошибка при старте сервиса '{0}'.", typeof(CacheService).Name), e.Error));
+                            return;
+                        }
 
                         StorageContent content = (StorageContent)e.Result;
                         if (content != null && content.ErrorObjects.Count > 0)

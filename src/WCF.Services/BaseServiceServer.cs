@@ -72,7 +72,15 @@ namespace Allabex.WCF.Services
         public virtual void Start()
         {
             m_Host = new ServiceHost(m_ServiceType);
-            m_Host.Open();
+            try
+            {
+                m_Host.Open();
+            }
+            catch
+            {
+                CloseHost(true);
+                throw;
+            }
             State = ServiceState.RUNNING;
         }
 

@@ -55,7 +55,15 @@ namespace Allabex.WCF.CacheService
 				// Пытаемся запустить сервис
 				CacheService.Start();
 				// В случае удачи задаем состояние сервера
-				base.Start();
+				try
+				{
+					base.Start();
+				}
+				catch
+				{
+					CacheService.Stop();
+					throw;
+				}
 			}
 		}
 		/// <summary>
@@ -68,7 +76,15 @@ namespace Allabex.WCF.CacheService
 				// Пытаемся запустить сервис
 				CacheService.StartAsync();
 				// В случае удачи задаем состояние сервера
-				base.Start();
+				try
+				{
+					base.Start();
+				}
+				catch
+				{
+					CacheService.Stop();
+					throw;
+				}
 			}
 		}
 		/// <summary>
