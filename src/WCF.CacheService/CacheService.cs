@@ -136,7 +136,6 @@ namespace Allabex.WCF.CacheService
         /// <returns>Сериализованный результат выполнения метода</returns>
         public byte[] ExecuteMethod(string methodName, byte[] methodParams)
         {
-            Exception error;
             try
             {
                 if (BaseService.Initializing)
@@ -176,20 +175,18 @@ namespace Allabex.WCF.CacheService
                 }
                 catch (Exception exc)
                 {
-                    error = exc;
-                    throw new Exception(string.Format("Ошибка при выполнении на сервере метода '{0}'.", serviceMethod.Name), error);
+                    throw new Exception(string.Format("Ошибка при выполнении на сервере метода '{0}'.", serviceMethod.Name), exc);
                 }
             }
             catch (Exception exc)
             {
-                error = exc;
-                OnError(this, error);
+                OnError(this, exc);
 
                 // Сериализируем возвращаемый данные
                 using (MemoryStream stream = new MemoryStream())
                 {
                     BinaryFormatter formatter = new BinaryFormatter();
-                    formatter.Serialize(stream, new Exception(error.GetExceptionMessage()));
+                    formatter.Serialize(stream, new Exception(exc.GetExceptionMessage()));
 
                     return stream.ToArray();
                 }
@@ -280,7 +277,6 @@ namespace Allabex.WCF.CacheService
         /// <returns></returns>        
         public List<TransferObjectDescription> FindByObjectType(string objTypeName)
         {
-            Exception error;
             try
             {
                 List<CacheObjectInfo> objects = CacheManager.FindByObjectType(objTypeName);
@@ -292,8 +288,7 @@ namespace Allabex.WCF.CacheService
             }
             catch (Exception exc)
             {
-                error = exc;
-                throw error;
+                throw exc;
             }
         }
 
@@ -304,7 +299,6 @@ namespace Allabex.WCF.CacheService
         /// <param name="objDescript">Заполняемое свойство входящего параметра несет дополнительную информацию о записываемом в кэш объекте.</param>
         public void SaveObject(byte[] obj, ref ObjectDescription objDescript)
         {
-            Exception error;
             try
             {
                 // Подготавливаем данные для записи в кэш
@@ -323,8 +317,7 @@ namespace Allabex.WCF.CacheService
             }
             catch (Exception exc)
             {
-                error = exc;
-                throw error;
+                throw exc;
             }
         }
 
@@ -335,7 +328,6 @@ namespace Allabex.WCF.CacheService
         /// <returns></returns>
         public ObjectContainer GetObject(Guid objectId)
         {
-            Exception error;
             try
             {
                 CacheObjectInfo objInfo;
@@ -348,8 +340,7 @@ namespace Allabex.WCF.CacheService
             }
             catch (Exception exc)
             {
-                error = exc;
-                throw error;
+                throw exc;
             }
         }
 
@@ -359,7 +350,6 @@ namespace Allabex.WCF.CacheService
         /// <param name="objectId">Идентификатор объекта.</param>
         public void DeleteObject(Guid objectId)
         {
-            Exception error;
             try
             {
                 CacheObjectInfo objInfo;
@@ -370,8 +360,7 @@ namespace Allabex.WCF.CacheService
             }
             catch (Exception exc)
             {
-                error = exc;
-                throw error;
+                throw exc;
             }
         }
 
@@ -382,15 +371,13 @@ namespace Allabex.WCF.CacheService
         /// <returns></returns>
         public bool IsObjectCached(Guid objectId)
         {
-            Exception error;
             try
             {
                 return CacheManager.IsObjectCached(objectId);
             }
             catch (Exception exc)
             {
-                error = exc;
-                throw error;
+                throw exc;
             }
         }
 
@@ -400,15 +387,13 @@ namespace Allabex.WCF.CacheService
         /// <returns></returns>
         public StorageType GetStorageType()
         {
-            Exception error;
             try
             {
                 return CacheManager.Storage.GetStorageType();
             }
             catch (Exception exc)
             {
-                error = exc;
-                throw error;
+                throw exc;
             }
         }
 
@@ -419,7 +404,6 @@ namespace Allabex.WCF.CacheService
         /// <returns>Список с описаниями найденных в кэше объектов.</returns>
         public List<ObjectDescription> SearchByDescription(ObjectDescription searchDescript)
         {
-            Exception error;
             try
             {
                 List<CacheObjectInfo> objects = CacheManager.FindByDescription(searchDescript);
@@ -431,8 +415,7 @@ namespace Allabex.WCF.CacheService
             }
             catch (Exception exc)
             {
-                error = exc;
-                throw error;
+                throw exc;
             }
         }
 
@@ -443,7 +426,6 @@ namespace Allabex.WCF.CacheService
         /// <returns>Список с описаниями найденных в кэше объектов.</returns>
         public List<ObjectDescription> SearchByCode(string objCode)
         {
-            Exception error;
             try
             {
                 List<CacheObjectInfo> objects = CacheManager.FindByObjectCode(objCode);
@@ -455,8 +437,7 @@ namespace Allabex.WCF.CacheService
             }
             catch (Exception exc)
             {
-                error = exc;
-                throw error;
+                throw exc;
             }
         }
 
@@ -467,7 +448,6 @@ namespace Allabex.WCF.CacheService
         /// <returns>Список с описаниями найденных в кэше объектов.</returns>
         public List<ObjectDescription> SearchByCriteria(List<ObjectSearchCriteria> criteries)
         {
-            Exception error;
             try
             {
                 List<CacheObjectInfo> objects = CacheManager.FindByCriteria(criteries);
@@ -479,8 +459,7 @@ namespace Allabex.WCF.CacheService
             }
             catch (Exception exc)
             {
-                error = exc;
-                throw error;
+                throw exc;
             }
         }
 
@@ -491,7 +470,6 @@ namespace Allabex.WCF.CacheService
         /// <returns>Список с описаниями найденных в кэше объектов.</returns>
         public List<ObjectDescription> SearchByPathAndCriteria(string objectPath, List<ObjectSearchCriteria> criteries)
         {
-            Exception error;
             try
             {
                 List<CacheObjectInfo> objects = CacheManager.FindByPathAndCriteria(objectPath, criteries);
@@ -503,8 +481,7 @@ namespace Allabex.WCF.CacheService
             }
             catch (Exception exc)
             {
-                error = exc;
-                throw error;
+                throw exc;
             }
         }
         #endregion

@@ -227,9 +227,7 @@ namespace Allabex.WCF.CacheService.Configuration
         /// <returns>Объект с настройками сервера</returns>
         public override ConfigurationSettingsBase GetDefaultValues()
         {
-            CacheServiceSettings dafaultSettings = new CacheServiceSettings();
-
-            return dafaultSettings;
+            return new CacheServiceSettings();
         }
 
         /// <summary>
