@@ -55,15 +55,7 @@ namespace Allabex.WCF.CacheService
 				// Пытаемся запустить сервис
 				CacheService.Start();
 				// В случае удачи задаем состояние сервера
-				try
-				{
-					base.Start();
-				}
-				catch
-				{
-					CacheService.Stop();
-					throw;
-				}
+				StartHost();
 			}
 		}
 		/// <summary>
@@ -76,15 +68,7 @@ namespace Allabex.WCF.CacheService
 				// Пытаемся запустить сервис
 				CacheService.StartAsync();
 				// В случае удачи задаем состояние сервера
-				try
-				{
-					base.Start();
-				}
-				catch
-				{
-					CacheService.Stop();
-					throw;
-				}
+				StartHost();
 			}
 		}
 		/// <summary>
@@ -143,6 +127,21 @@ namespace Allabex.WCF.CacheService
 		}
 		#endregion
 		#region Методы
+		/// <summary>
+		/// Открытие хоста сервера; если хост не открылся, запущенный сервис останавливается.
+		/// </summary>
+		private void StartHost()
+		{
+			try
+			{
+				base.Start();
+			}
+			catch
+			{
+				CacheService.Stop();
+				throw;
+			}
+		}
 		private void OnAction(object sender, ActionEventArgs args)
 		{
 			if (this.actionEventHandler != null)
